@@ -17,8 +17,7 @@ public class LinuxAudioPlayer : IAudioPlayer
     /// </summary>
     private static readonly string[] AudioPlayers = ["paplay", "aplay"];
     /// <summary>
-    /// Only one temp path is tracked, so a new PlayMemory overwrites it and the earlier file is no
-    /// longer deleted by this instance.
+    /// The latest temp path, deleted by Stop; each PlayMemory also deletes its own file.
     /// </summary>
     private string? _tempFilePath;
 
@@ -30,27 +29,27 @@ public class LinuxAudioPlayer : IAudioPlayer
     public void PlayMemory(byte[] wavData, bool async = true)
     {
         // 一時ファイルに書き出してから再生
-        _tempFilePath = Path.Combine(Path.GetTempPath(), $"hooktimer_{Guid.NewGuid()}.wav");
-        File.WriteAllBytes(_tempFilePath, wavData);
+        var tempFilePath = _tempFilePath = Path.Combine(Path.GetTempPath(), $"hooktimer_{Guid.NewGuid()}.wav");
+        File.WriteAllBytes(tempFilePath, wavData);
         
         // PlayFile waits for the player process to exit, so playback here is blocking even when
         // async is true.
-        PlayFile(_tempFilePath);
+        PlayFile(tempFilePath);
         
         // 再生完了後に一時ファイルを削除（async時はバックグラウンドで待つ）
         if (async)
         {
-            // The delayed cleanup removes whatever path is current after 5 seconds, which may
-            // belong to a later call.
+            // The delayed cleanup removes this call's own file after 5 seconds, even if a later
+            // call has started.
             Task.Run(async () =>
             {
                 await Task.Delay(5000); // 最大5秒待機
-                CleanupTempFile();
+                CleanupTempFile(tempFilePath);
             });
         }
         else
         {
-            CleanupTempFile();
+            CleanupTempFile(tempFilePath);
         }
     }
 
@@ -121,24 +120,24 @@ public class LinuxAudioPlayer : IAudioPlayer
             }
         }
 
-        CleanupTempFile();
+        CleanupTempFile(_tempFilePath);
     }
 
-    private void CleanupTempFile()
+    private void CleanupTempFile(string? tempFilePath)
     {
-        if (_tempFilePath != null && File.Exists(_tempFilePath))
+        if (tempFilePath != null && File.Exists(tempFilePath))
         {
             try
             {
-                File.Delete(_tempFilePath);
+                File.Delete(tempFilePath);
             }
             catch
             {
                 // 一時ファイルの削除に失敗しても無視
             }
-            // Cleared only when the file existed, so a path whose file is already gone is kept
-            // until the next PlayMemory.
-            _tempFilePath = null;
+            // Cleared only when the file existed and is still the latest one, so a path whose file
+            // is already gone is kept until the next PlayMemory.
+            if (tempFilePath == _tempFilePath) _tempFilePath = null;
         }
     }
 }

@@ -21,12 +21,12 @@ public class MacAudioPlayer : IAudioPlayer
     public void PlayMemory(byte[] wavData, bool async = true)
     {
         // 一時ファイルに書き出してから再生
-        _tempFilePath = Path.Combine(Path.GetTempPath(), $"hooktimer_{Guid.NewGuid()}.wav");
-        File.WriteAllBytes(_tempFilePath, wavData);
+        var tempFilePath = _tempFilePath = Path.Combine(Path.GetTempPath(), $"hooktimer_{Guid.NewGuid()}.wav");
+        File.WriteAllBytes(tempFilePath, wavData);
         
         // afplay is waited for, so the call blocks for the length of the sound regardless of
         // async.
-        PlayFile(_tempFilePath);
+        PlayFile(tempFilePath);
         
         // 再生完了後に一時ファイルを削除（async時はバックグラウンドで待つ）
         if (async)
@@ -34,12 +34,12 @@ public class MacAudioPlayer : IAudioPlayer
             Task.Run(async () =>
             {
                 await Task.Delay(5000); // 最大5秒待機
-                CleanupTempFile();
+                CleanupTempFile(tempFilePath);
             });
         }
         else
         {
-            CleanupTempFile();
+            CleanupTempFile(tempFilePath);
         }
     }
 
@@ -92,22 +92,22 @@ public class MacAudioPlayer : IAudioPlayer
             // afplayプロセスが存在しない場合はエラーを無視
         }
 
-        CleanupTempFile();
+        CleanupTempFile(_tempFilePath);
     }
 
-    private void CleanupTempFile()
+    private void CleanupTempFile(string? tempFilePath)
     {
-        if (_tempFilePath != null && File.Exists(_tempFilePath))
+        if (tempFilePath != null && File.Exists(tempFilePath))
         {
             try
             {
-                File.Delete(_tempFilePath);
+                File.Delete(tempFilePath);
             }
             catch
             {
                 // 一時ファイルの削除に失敗しても無視
             }
-            _tempFilePath = null;
+            if (tempFilePath == _tempFilePath) _tempFilePath = null;
         }
     }
 }

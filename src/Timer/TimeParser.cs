@@ -57,7 +57,8 @@ public static class TimeParser
             };
         }
 
-        return TimeSpan.FromSeconds(totalSeconds);
+        // A leading minus applies to the whole expression, so "-1m30s" is -90 seconds.
+        return TimeSpan.FromSeconds(expression.TrimStart().StartsWith('-') ? -totalSeconds : totalSeconds);
     }
 
     /// <summary>
