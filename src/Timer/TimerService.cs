@@ -68,8 +68,7 @@ public class TimerService
     private void RunOnce()
     {
         // イベントをソートしたリストを作成（元のリストを変更しないためコピーを使用）
-        var sortedEvents = new List<ScheduledEvent>(_events);
-        sortedEvents = sortedEvents.OrderBy(e => e.TriggerTime).ToList();
+        var sortedEvents = _events.OrderBy(e => e.TriggerTime).ToList();
 
         Console.WriteLine("[HookTimer] Ready. Press ENTER to start...");
         Console.ReadLine();
